@@ -1,0 +1,6 @@
+namespace CSViewer {
+    public enum KeyFlag {
+        down = 1,
+        up = 2
+    };
+}
