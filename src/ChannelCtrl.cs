@@ -51,6 +51,7 @@ namespace CSViewer
             get { return btnLock.Text=="Unlock"; }
             set
             {
+                if (InvokeRequired) { Invoke(new MethodInvoker(delegate { ChannelLocked = value; })); return; }
                 if(value) 
                 {
                     btnLock.Text="Unlock"; 
@@ -96,7 +97,7 @@ namespace CSViewer
         {
             get
             {
-                int ch = getChannelNo(cmbChannel.Items[m_curSel].ToString());
+                int ch = currentChannel;
                 return (ch>0)?m_outlets[ch]:null;
             }
         }
@@ -184,6 +185,8 @@ namespace CSViewer
 
         public void ChannelSwitchTo(int ch)
         {
+            if (InvokeRequired) { Invoke(new MethodInvoker(delegate { ChannelSwitchTo(ch); })); return; }
+            if (cmbChannel.Items.Count<=1) return;
             m_curSel = getChannelIndex(ch);
             cmbChannel.SelectedIndex = m_curSel;
         }
@@ -255,7 +258,7 @@ namespace CSViewer
 
     }
 
-    public class ChannelEventArgs : EventArgs
+    public partial class ChannelEventArgs : EventArgs
     {
         int m_param;
         public ChannelEventArgs(int ch)

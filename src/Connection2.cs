@@ -11,7 +11,7 @@ using System.IO;
 namespace CSViewer
 {
     
-    public class SpeedReadEventArgs : EventArgs
+    public partial class SpeedReadEventArgs : EventArgs
     {
         private long m_Count;	
 		private float m_Frame;
@@ -23,7 +23,7 @@ namespace CSViewer
 		public float Frame 	{ get {return m_Frame;}}
     }
 
-    public class ConnectionEventArgs : EventArgs
+    public partial class ConnectionEventArgs : EventArgs
     {
         private ConnStatus m_status;	
         private string m_message;
@@ -96,6 +96,25 @@ namespace CSViewer
         private GetRedIntensity getR;
         private GetGreenIntensity getG;
         private GetBlueIntensity getB;
+
+        public Connection2(Screen scr, Viewer v, string host, int port, string cookie)
+        {
+            screen = scr;
+            viewer = v;
+            this.host = host;
+            this.port = port;
+            this.cookie = cookie;
+            trace = host+":"+port;
+            RGB332 = 1;
+            RGB565 = 2;
+            bytePerPixel = 1;
+            setColorModel(RGB332);
+            setNewScreen(new Size(Global.MAX_WIDTH, Global.MAX_HEIGHT));
+            SetInBuffer(screenSize);
+            CreateSpeedSensor();
+            // connect from the viewer's message loop, once its caller has subscribed to the events
+            viewer.BeginInvoke(new MethodInvoker(startConnecting));
+        }
 
         private void setColorModel(int cm)
         {
@@ -313,7 +332,7 @@ namespace CSViewer
             m_speedSensor.AutoReset = true;
         }
 
-        private bool updateVideo(int m, byte[] b, Rectangle r )
+        internal bool updateVideo(int m, byte[] b, Rectangle r )
         {
             byte[] pixels = new byte[r.Width*r.Height*3];
             if(m==0)
@@ -530,7 +549,7 @@ namespace CSViewer
                                 viewer.isConnectRequired = true;
                             else viewer.isConnectRequired = false;
                             disconnect(msg);
-                            ConnectionEventArgs cea = new ConnectionEventArgs(ConnStatus.DROPED);
+                            ConnectionEventArgs cea = new ConnectionEventArgs(ConnStatus.DROPED, msg);
                             StatusChangedEvent(this, cea);
                             break;
                         case (byte)'O':

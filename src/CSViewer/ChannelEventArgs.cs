@@ -4,7 +4,7 @@ namespace CSViewer
 {
     public delegate void ChannelEventHandler(object sender, ChannelEventArgs e);
 
-    public class ChannelEventArgs : EventArgs
+    public partial class ChannelEventArgs : EventArgs
     {
         private short _active;
 

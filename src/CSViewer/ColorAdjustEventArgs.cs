@@ -4,7 +4,7 @@ namespace CSViewer
 {
     public delegate void ColorAdjustHandler(object sender, ColorAdjustEventArgs e);
 
-    public class ColorAdjustEventArgs : EventArgs
+    public partial class ColorAdjustEventArgs : EventArgs
     {
         private double[] _gain;
 

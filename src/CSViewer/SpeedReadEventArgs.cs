@@ -4,7 +4,7 @@ namespace CSViewer
 {
     public delegate void SpeedReadingHandler(object sender, SpeedReadEventArgs e);
 
-    public class SpeedReadEventArgs : EventArgs
+    public partial class SpeedReadEventArgs : EventArgs
     {
         private float _upSpeed;
 

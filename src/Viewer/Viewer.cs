@@ -214,9 +214,21 @@ namespace CSViewer
 		public static void Main(string[] m)
 		{			
 			Viewer v = new Viewer();
+			// as the host page did from its <param> tags: name=value sets the public property of that name
+			foreach(string a in m)
+			{
+				string[] nv = a.Split(new char[]{'='},2);
+				System.Reflection.PropertyInfo p = nv.Length == 2 ? typeof(Viewer).GetProperty(nv[0]) : null;
+				if(p == null)
+					Console.Error.WriteLine("Unknown parameter: "+a);
+				else
+					p.SetValue(v,Convert.ChangeType(nv[1],p.PropertyType),null);
+			}
 			v.Dock =  DockStyle.Fill;
 			Form f = new Form();
+			f.ClientSize = v.Size;
 			f.Controls.Add(v);
+			f.Load += delegate { v.start(); };
 			Application.Run(f);
 		}
 		#endregion Dispose and Main
@@ -440,6 +452,7 @@ namespace CSViewer
 			ADCControlPanel.ROffset = 0x20;
 			this.ADCControlPanel.Size = new System.Drawing.Size(128, 250);
 			this.ADCControlPanel.TabIndex = 30;
+			this.ADCControlPanel.ColorAdjusted += new ColorAdjustHandler(this.ADCControlPanel_ColorAdjusted);
 			// 
 			// controlPanel
 			// 
@@ -461,6 +474,7 @@ namespace CSViewer
 			this.controlPanel.Controls.Add(this.btnReloadScreen);
 			this.controlPanel.Controls.Add(this.btnResyncMouse);
 			this.controlPanel.Controls.Add(ChannelSelector);
+			this.controlPanel.Controls.Add(ADCControlPanel);
 			this.controlPanel.Dock = System.Windows.Forms.DockStyle.Left;
 			this.controlPanel.Location = new System.Drawing.Point(0, 0);
 			this.controlPanel.Name = "controlPanel";
@@ -854,6 +868,8 @@ namespace CSViewer
 		/// <param name="e"></param>
 		public void conn_SpeedReading(object sender, SpeedReadEventArgs e)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { conn_SpeedReading(sender,e); }),false))
+				return;
 			int sped = (int)(e.Count/Global.HIGHEST_SPEED);
 			int freq = (int)e.Frame;
 			if(sped > 1000)
@@ -866,6 +882,9 @@ namespace CSViewer
 		
 		public void conn_StatusChanged(object sender, ConnectionEventArgs e)
 		{
+			// handed on, it runs later: by then the events of a connection dropped meanwhile are stale
+			if(runOnWindowThread(new MethodInvoker(delegate { if(sender == conn) conn_StatusChanged(sender,e); }),false))
+				return;
 			switch(e.Status) 
 			{
 				case ConnStatus.CONNECTED:
@@ -895,6 +914,8 @@ namespace CSViewer
 						connectTryCount = 0;
 					}
 					conn_Connection_Fail(sender,null);
+					if(!isConnectRequired)
+						SetStatus("Disconnected: "+e.Message);
 					break;
 					
 
@@ -1034,7 +1055,7 @@ namespace CSViewer
 		/// <param name="e"></param>
 		private void btnConnect_Click(object sender, System.EventArgs e)
 		{
-			if(btnConnect.Text.StartsWith("C"))
+			if(btnConnect.Text.StartsWith("C") || btnConnect.Text.StartsWith("Re"))
 			{
 				isConnectRequired = true;
 				start();
@@ -1161,6 +1182,7 @@ namespace CSViewer
 					SetStatus("Power-function cancelled.");
 				else if(DialogResult.Yes == dr)
 				{
+					Global.curChannel = Math.Max(1,CurrentChannel);
 					if(title.StartsWith("Cycle"))
 					{
 						SetStatus("Cycle power of controlled device.");
@@ -1189,6 +1211,8 @@ namespace CSViewer
 		/// <param name="status"></param>
 		public void setLEDs(byte status)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { setLEDs(status); }),true))
+				return;
 			if((status&1) != 0)
 				ledScrollLock.BackColor = Global.ColorLEDOn;
 			else
@@ -1230,6 +1254,8 @@ namespace CSViewer
 		/// <param name="h">Desired height.</param>
 		public void SetVideoMode(int w,int h)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { SetVideoMode(w,h); }),true))
+				return;
 			if(w > 1280)
 				w = 1280;
 			if(h > 1024)
@@ -1268,7 +1294,23 @@ namespace CSViewer
 		/// <param name="caption"></param>
 		public void PopupMessage(string msg,string caption)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { PopupMessage(msg,caption); }),true))
+				return;
 			MessageBox.Show(msg,caption);
+		}
+		/// <summary>
+		/// Hands a call from another thread (the connection's, a timer's) to the window's thread, where
+		/// Mono's controls must be used: they hang or crash otherwise. False on the window's thread.
+		/// </summary>
+		private bool runOnWindowThread(MethodInvoker call,bool wait)
+		{
+			if(!InvokeRequired)
+				return false;
+			if(wait)
+				Invoke(call);
+			else
+				BeginInvoke(call);
+			return true;
 		}
 		/// <summary>
 		/// Action - set message of status bar.
@@ -1276,7 +1318,11 @@ namespace CSViewer
 		/// <param name="msg"></param>
 		public void SetStatus(string msg)
 		{
-			statusBar1.Text = msg;
+			// through the window's queue from every thread, so that the messages show in the order they were set
+			if(IsHandleCreated)
+				BeginInvoke(new MethodInvoker(delegate { statusBar1.Text = msg; }));
+			else
+				statusBar1.Text = msg;
 		}
 		/// <summary>
 		/// Action - Show message of where supposed to be a remote screen.
@@ -1338,6 +1384,8 @@ namespace CSViewer
 		/// <param name="cfg"></param>
 		public void setMyKeyConfig(string cfg)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { setMyKeyConfig(cfg); }),true))
+				return;
 			int l = 0;
 			try
 			{
@@ -1365,6 +1413,8 @@ namespace CSViewer
 		/// <param name="buf"></param>
 		public void ADCCtrlInput(byte[] buf)
 		{
+			if(runOnWindowThread(new MethodInvoker(delegate { ADCCtrlInput(buf); }),true))
+				return;
 			if(showADCControls)
 			{
 				ADCControlPanel.RGain = 0xFF & buf[0];
@@ -1373,7 +1423,7 @@ namespace CSViewer
 				ADCControlPanel.ROffset = buf[3];
 				ADCControlPanel.GOffset = buf[4];
 				ADCControlPanel.BOffset = buf[5];
-				ADCControlPanel.ColorOffset = buf[6];
+				ADCControlPanel.ColorOffset = (sbyte)buf[6];
 				ADCIx = buf[7];
 				ADCChn = buf[8];
 				ADCControlPanel.Message = "ADC #"+(0>ADCIx?"?":(ADCIx+1).ToString());
@@ -1512,8 +1562,7 @@ namespace CSViewer
 				{
 					try
 					{
-						genBlock.Abort();
-						genBlock.Join();
+						genBlock.Join();	// genB ends with genSwitch: an aborted drawing thread crashes Mono (seen)
 						SetStatus("End of generating random color block.");
 						conn_SpeedReading(null,new SpeedReadEventArgs(0,0));
 					}
@@ -1527,7 +1576,7 @@ namespace CSViewer
 			long cnt = 0;
 			DateTime start;
 			start = DateTime.Now;
-			for(;;)
+			while(genSwitch)
 			{
 				cnt += screen.GenScreenBlock();
 				fc++;

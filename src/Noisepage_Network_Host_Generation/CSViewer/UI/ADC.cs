@@ -485,7 +485,7 @@ namespace CSViewer
 		}
 	}
 		
-	public class ColorAdjustEventArgs : EventArgs
+	public partial class ColorAdjustEventArgs : EventArgs
 	{
 		private Adjust m_adj;
 		private int    m_value;
