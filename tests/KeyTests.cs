@@ -11,6 +11,10 @@ namespace CSViewer.Tests
         const string keylist = "[keylist]\n[newitem]\"Ctrl Alt Del\"\n[down] CONTROL ALT DELETE [up] DELETE ALT CONTROL [end]\n"
             + "[newitem]\"Broken\"\n[type] NO_SUCH_KEY [end]\n[newitem] \"Print Screen, Print Screen\"\n[type] PRINTSCREEN PRINTSCREEN\n [end]\n";
 
+        // Ctrl, Alt, Delete down, then up in reverse
+        static readonly byte[] CtrlAltDel = Key(17, true).Concat(Key(18, true)).Concat(Key(127, true))
+            .Concat(Key(127, false)).Concat(Key(18, false)).Concat(Key(17, false)).ToArray();
+
         [Fact]
         public void KeyBuilderReadsQuotedNamesVerbsAndLeavesOutUnknownKeys()
         {
@@ -33,8 +37,7 @@ namespace CSViewer.Tests
                 s.Peer.Send(Config(keylist));
                 Until(() => list.Items.Count == 3 && (string)list.Items[1] == "Ctrl Alt Del");
                 list.SelectedIndex = 1;
-                Until(() => s.Peer.Got(Key(17, true).Concat(Key(18, true)).Concat(Key(127, true))
-                    .Concat(Key(127, false)).Concat(Key(18, false)).Concat(Key(17, false)).ToArray()));
+                Until(() => s.Peer.Got(CtrlAltDel));
                 list.SelectedIndex = 2;
                 Until(() => s.Peer.Got(Key(154, true).Concat(Key(154, false)).Concat(Key(154, true)).Concat(Key(154, false)).ToArray()));
                 Assert.Equal(0, list.SelectedIndex);
@@ -47,8 +50,7 @@ namespace CSViewer.Tests
             using (Session s = new Session())
             {
                 s.Get<ComboBox>("cmbSendKeys").SelectedIndex = 1;
-                Until(() => s.Peer.Got(Key(17, true).Concat(Key(18, true)).Concat(Key(127, true))
-                    .Concat(Key(127, false)).Concat(Key(18, false)).Concat(Key(17, false)).ToArray()));
+                Until(() => s.Peer.Got(CtrlAltDel));
             }
         }
     }

@@ -28,10 +28,11 @@ public partial class KeyBuilder {
 		foreach (string p in pieces)
 		{
 			string w = p;
-			if (quoted == null && w.StartsWith("[") && w.IndexOf(']') > 0 && w.IndexOf(']') < w.Length-1)
+			int end = w.IndexOf(']');
+			if (quoted == null && w.StartsWith("[") && end > 0 && end < w.Length-1)
 			{
-				a.Add(w.Substring(0, w.IndexOf(']')+1));
-				w = w.Substring(w.IndexOf(']')+1);
+				a.Add(w.Substring(0, end+1));
+				w = w.Substring(end+1);
 			}
 			if (quoted != null)
 				quoted += " " + w;
