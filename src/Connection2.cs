@@ -475,7 +475,9 @@ namespace CSViewer
                     viewer.isConnectRequired = false;
             }
             System.GC.Collect();
-            System.GC.WaitForPendingFinalizers();
+            // not on the reading thread: Mono wakes one waiter of two, and Dispose joins that thread
+            if(Thread.CurrentThread!=readingThread)
+                System.GC.WaitForPendingFinalizers();
         }
 
         public bool Write(byte[] msg) 
@@ -665,13 +667,13 @@ namespace CSViewer
 
         public void Dispose(bool disposing)
         {
-            if((readingThread!=null)&&(readingThread.IsAlive))
-            {
-                readingThread.Abort();
-                readingThread.Join();
-            }
+            // closing the connection lets the reading thread leave run() by itself: wait for it, never abort it
             if((this.sin!=null)||(this.sout!=null))
                 disconnect("Destroy connection");
+            if((readingThread!=null)&&(readingThread.IsAlive)&&(readingThread!=Thread.CurrentThread))
+            {
+                readingThread.Join();
+            }
         }
 
         private delegate byte GetBlueIntensity(int pix);

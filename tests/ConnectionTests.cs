@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Xunit;
 using static CSViewer.Tests.Device;
@@ -60,6 +61,25 @@ namespace CSViewer.Tests
                 Until(() => first.Got((byte)'X', 0) && s.Status == "Disconnected." && connect.Text == "Connect");
                 connect.PerformClick();
                 Until(() => s.Device.Count == 2 && s.Status == "Connected.");
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowLogsOffEndsTheReadingAndDoesNotConnectAgain()
+        {
+            using (Session s = new Session())
+            {
+                Connection2 conn = s.Viewer.conn;
+                object unhandled = null;
+                UnhandledExceptionEventHandler died = (o, e) => unhandled = e.ExceptionObject;
+                AppDomain.CurrentDomain.UnhandledException += died;
+                s.Viewer.FindForm().Close();
+                Assert.False(conn.readingThread.IsAlive);
+                Pump(1000);
+                AppDomain.CurrentDomain.UnhandledException -= died;
+                Assert.Null(unhandled);
+                Assert.True(s.Peer.Got((byte)'X', 0));
+                Assert.Equal(1, s.Device.Count);
             }
         }
 

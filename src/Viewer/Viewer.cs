@@ -192,6 +192,7 @@ namespace CSViewer
 		{
 			if ( disposing )
 			{
+				isConnectRequired = false;
 				if ( components != null ) components.Dispose();
 				if ( screen != null ) screen.Dispose();
 				if ( conn != null )
@@ -1306,6 +1307,8 @@ namespace CSViewer
 		{
 			if(!InvokeRequired)
 				return false;
+			if(!IsHandleCreated)
+				return true;	// the window is closed: nothing is left to show it on
 			if(wait)
 				Invoke(call);
 			else
