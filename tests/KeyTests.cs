@@ -24,6 +24,8 @@ namespace CSViewer.Tests
             Assert.Equal(new[] { "Ctrl Alt Del", "Print Screen, Print Screen" }, items.Select(k => k.Name));
             Assert.Equal(new[] { 17, 1, 18, 1, 127, 1, 127, 2, 18, 2, 17, 2 }, items[0].Codes);
             Assert.Equal(new[] { 154, 3, 154, 3 }, items[1].Codes);
+            kb.Source = "[keylist]\n[newitem]\"Insert\"\n[type] INSERT [end]\n";
+            Assert.Equal(new[] { Global.VK_INSERT, 3 }, kb.KeyDef[0].Codes);
         }
 
         [Fact]

@@ -74,6 +74,7 @@ public class Global {
     public const int  VK_STOP        = 0xFFC8;
     public const int  VK_UNDERSCORE  = 0x020B;
     public const int  VK_UNDO        = 0xFFCB;
+    public const int  VK_CONTEXT_MENU = 0x020D;
 
     public static System.Windows.Forms.Cursor LOCAL_CURSOR  = System.Windows.Forms.Cursors.Cross;
    			
@@ -309,7 +310,7 @@ public static byte[] cmdShiftDown() {
 			case System.Windows.Forms.Keys.Shift:		return VK_SHIFT;
 			case System.Windows.Forms.Keys.Insert:		return VK_INSERT;
 			case System.Windows.Forms.Keys.PrintScreen:	return VK_PRINTSCREEN;
-			case System.Windows.Forms.Keys.Apps:		return VK_MINUS;
+			case System.Windows.Forms.Keys.Apps:		return VK_CONTEXT_MENU;
 			default:									return (int)k;
 		}
    	}

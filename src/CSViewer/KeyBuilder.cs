@@ -212,6 +212,7 @@ public partial class KeyBuilder : IDisposable {
 		myDict.Add("F16",0xF003);
 		myDict.Add("F17",0xF004);
 		myDict.Add("F18",0xF005);
+		myDict.Add("F19",0xF006);
 		myDict.Add("F20",0xF007);
 		myDict.Add("F21",0xF008);
 		myDict.Add("F22",0xF009);
@@ -219,9 +220,9 @@ public partial class KeyBuilder : IDisposable {
 		myDict.Add("F24",0xF00B);
 		myDict.Add("FINAL",24);
 		myDict.Add("GREATER",0xA0);
-		myDict.Add("HELP",47);
+		myDict.Add("HELP",0x9C);
 		myDict.Add("HOME",36);
-		myDict.Add("INSERT",45);
+		myDict.Add("INSERT",Global.VK_INSERT);
 		myDict.Add("KANA",21);
 		myDict.Add("KANJI",25);
 		myDict.Add("LEFT",37);
