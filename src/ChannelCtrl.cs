@@ -85,8 +85,8 @@ namespace CSViewer
                     {
                         try 
                         {
-                            cmbChannel.SelectedIndex = index;
                             m_curSel = index;
+                            cmbChannel.SelectedIndex = index;
                         }catch{}
                     }
                 }
@@ -179,6 +179,7 @@ namespace CSViewer
 				}
 			}
 			cmbChannel.SelectedIndex=0;
+			if(m_curSel>=cmbChannel.Items.Count) m_curSel = 0;
 			if(cmbChannel.Items.Count>1)
 				Visible=true;
         }

@@ -55,6 +55,22 @@ namespace CSViewer.Tests
         }
 
         [Fact]
+        public void SettingTheChannelShowsItAndAShorterListStartsUnselected()
+        {
+            using (Session s = new Session(FourChannels))
+            {
+                ComboBox list = Get<ComboBox>(s.Viewer.ChannelSelector, "cmbChannel");
+                s.Viewer.CurrentChannel = 3;
+                Assert.Equal("3: gamma", list.Text);
+                Assert.Equal(3, s.Viewer.CurrentChannel);
+                Pump(300);
+                Assert.False(s.Peer.Got((byte)'g', 1, 2));
+                s.Viewer.ChannelSelector.InitChannels(new[] { null, "alpha", "beta" }, 2, new string[3]);
+                Assert.Equal(0, s.Viewer.CurrentChannel);
+            }
+        }
+
+        [Fact]
         public void LockAndUnlockFollowTheDevicesReplies()
         {
             using (Session s = new Session(FourChannels))
@@ -134,6 +150,10 @@ namespace CSViewer.Tests
                 s.Peer.Send(Msg('L', 4));
                 Until(() => s.Get<Label>("ledNumLock").BackColor == Global.ColorLEDOn);
                 Assert.Equal(-7, panel.ColorOffset);
+
+                s.Get<Button>("btnConnect").PerformClick();
+                Until(() => s.Status == "Disconnected.");
+                Assert.False(panel.Enabled);
             }
         }
     }

@@ -905,7 +905,7 @@ namespace CSViewer
 					btnConnect.Enabled = true;
 					break;
 				case ConnStatus.DROPED:
-					if(e.Message.IndexOf("not logged") > 0 && ++connectTryCount <= 3)
+					if(e.Message.IndexOf("not logged") >= 0 && ++connectTryCount <= 3)
 					{
 						isConnectRequired = true;
 					}
@@ -1501,6 +1501,7 @@ namespace CSViewer
 			cmbPower.Enabled = x;
 			cmbSendKeys.Enabled = x;
 			ChannelSelector.Enabled = x;
+			ADCControlPanel.Enabled = x;
 			cmbSendMyKeys.Enabled = x;
 			chkEncrypt.Enabled = false;
 		}
