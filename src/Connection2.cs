@@ -222,6 +222,7 @@ namespace CSViewer
 			catch(Exception e) 
 			{
 				viewer.SetStatus("Connection Error("+trace+") --- "+e.Message);
+				if(s!=null) s.Close();
 				isGood = false;
 			}
         }
@@ -230,7 +231,7 @@ namespace CSViewer
             readingThread = new System.Threading.Thread(new ThreadStart(this.run));
             readingThread.Priority = ThreadPriority.AboveNormal;
             readingThread.Start();
-            while(!readingThread.IsAlive);
+            while((readingThread.ThreadState & ThreadState.Unstarted)!=0) Thread.Sleep(1);
         }
 
 
@@ -246,7 +247,7 @@ namespace CSViewer
         private byte readByte() 
         {
             int c;
-            while((c=sin.ReadByte())==-1) Application.DoEvents();
+            if((c=sin.ReadByte())==-1) throw new EndOfStreamException("Connection closed by the device");
             m_BytesRate++;
             return (byte)c;
         }
@@ -257,7 +258,7 @@ namespace CSViewer
             {
                 System.Threading.Thread.CurrentThread.Priority = ThreadPriority.Highest;
                 for(;remain>0; total += rn, remain -= rn, Application.DoEvents()) 
-                    rn = sin.Read(buf, total, remain);
+                    if((rn = sin.Read(buf, total, remain))==0) throw new EndOfStreamException("Connection closed by the device");
                 m_BytesRate += length;
                 System.Threading.Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
                 return length;
@@ -547,7 +548,7 @@ namespace CSViewer
                             break;
                         case (byte)'H':       
                             String msg = Encoding.UTF8.GetString(temp, 0, cmdLen);
-                            if (msg.IndexOf("not logged in")>0)
+                            if (msg.IndexOf("not logged in")>=0)
                                 viewer.isConnectRequired = true;
                             else viewer.isConnectRequired = false;
                             disconnect(msg);
@@ -629,7 +630,7 @@ namespace CSViewer
                             if (temp[0]==(byte)'l')
                             {
                                 if (temp[1]!=0) viewer.ChannelSelector.ChannelLocked = true;
-                                else MessageBox.Show("Could not lock channel.", "Error");
+                                else viewer.BeginInvoke(new MethodInvoker(delegate { MessageBox.Show("Could not lock channel.", "Error"); }));
                             }
                             else if (temp[0]==(byte)'u')
                                 viewer.ChannelSelector.ChannelLocked = false;
@@ -669,7 +670,10 @@ namespace CSViewer
         {
             // closing the connection lets the reading thread leave run() by itself: wait for it, never abort it
             if((this.sin!=null)||(this.sout!=null))
+            {
+                viewer.isConnectRequired = false;	// a destroyed connection is not connected again
                 disconnect("Destroy connection");
+            }
             if((readingThread!=null)&&(readingThread.IsAlive)&&(readingThread!=Thread.CurrentThread))
             {
                 readingThread.Join();

@@ -65,6 +65,32 @@ namespace CSViewer.Tests
         }
 
         [Fact]
+        public void DeviceClosingTheConnectionIsConnectedAgainEvenInAMessage()
+        {
+            using (Session s = new Session())
+            {
+                s.Peer.EndSending();
+                Until(() => s.Device.Count == 2 && s.Status == "Connected.");
+                s.Peer.Send((byte)'A', 10, (byte)'a', (byte)'b');
+                s.Peer.EndSending();
+                Until(() => s.Device.Count == 3 && s.Status == "Connected.");
+            }
+        }
+
+        [Fact]
+        public void DisposingTheConnectionLogsOffAndDoesNotConnectAgain()
+        {
+            using (Session s = new Session())
+            {
+                Peer first = s.Peer;
+                s.Viewer.conn.Dispose();
+                Pump(1000);
+                Assert.True(first.Got((byte)'X', 0));
+                Assert.Equal(1, s.Device.Count);
+            }
+        }
+
+        [Fact]
         public void ClosingTheWindowLogsOffEndsTheReadingAndDoesNotConnectAgain()
         {
             using (Session s = new Session())

@@ -46,6 +46,9 @@ namespace CSViewer.Tests
         public void Send(params byte[] b) { client.GetStream().Write(b, 0, b.Length); }
 
         public void Close() { client.Close(); }
+
+        /// <summary>Ends the stream as a device that closes cleanly does, with nothing more to send.</summary>
+        public void EndSending() { client.Client.Shutdown(SocketShutdown.Send); }
     }
 
     /// <summary>A listener on 127.0.0.1 in the device's place.</summary>
