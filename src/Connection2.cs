@@ -123,7 +123,7 @@ namespace CSViewer
                 getR = new GetRedIntensity(getR_RGB332);
                 getG = new GetGreenIntensity(getG_RGB332);
                 getB = new GetBlueIntensity(getB_RGB332);
-                RLE_ESC = 0xdb;
+                RLE_ESC = Global.RLE_ESCAPE;
             }
             if(RGB565==cm)
             {

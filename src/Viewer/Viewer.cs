@@ -119,7 +119,7 @@ namespace CSViewer
 		/// <summary>
 		/// Built-in custom key definitions.
 		/// </summary>
-		private const string builtInKeyDef = "[keylist]\n[newitem]\"Print Screen\"\n[type] PRINTSCREEN\n [end]\n[newitem]\"Print Screen, Print Screen\"\n[type] PRINTSCREEN PRINTSCREEN\n [end]\n[newitem]\"Scroll Lock\"\n[type] SCROLL_LOCK\n [end]\n[newitem]\"Scroll Lock, Scroll Lock\"\n[type] SCROLL_LOCK SCROLL_LOCK\n [end]\n";
+		private const string builtInKeyDef = Global.DEFAULT_CUSTOM_KEYS;
 		public double screenScale = 1.0;
 		public bool showADCControls = false;
 		public int ADCChn = -1, ADCIx = -1;
@@ -138,8 +138,8 @@ namespace CSViewer
 		/// ***** END of Functional Variables
 
 		public int percentChanged = 0;
-		public int screenWidth = 1280;
-		public int screenHeight = 1024;
+		public int screenWidth = Global.DEFAULT_WIDTH;
+		public int screenHeight = Global.DEFAULT_HEIGHT;
 
 		// ***** FTP Debug 
 		public InterpolationMode ipMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
@@ -163,10 +163,10 @@ namespace CSViewer
 			m_channel_count = 1;
 			m_current_channel = 1;
 			m_product_type = "K1";
-			m_hosts = new string[17];
-			m_outlets = new string[17];
-			screenWidth = 1280;
-			screenHeight = 1024;
+			m_hosts = new string[Global.MAX_CHANNEL+1];
+			m_outlets = new string[Global.MAX_CHANNEL+1];
+			screenWidth = Global.DEFAULT_WIDTH;
+			screenHeight = Global.DEFAULT_HEIGHT;
 			// Initial these two buttons' setting
 			showADCControls = isShiftScreen = false;
 			// Start thread will set Connection to connectble
@@ -179,7 +179,7 @@ namespace CSViewer
 
 			populateKeySeq(cmbSendKeys, keySeq, "-Send Keys-");
 			setMyKeyConfig(builtInKeyDef);
-			m_outlets = new string[17];
+			m_outlets = new string[Global.MAX_CHANNEL+1];
 			isActive = true;
 			
 		}
@@ -905,7 +905,7 @@ namespace CSViewer
 					btnConnect.Enabled = true;
 					break;
 				case ConnStatus.DROPED:
-					if(e.Message.IndexOf("not logged") >= 0 && ++connectTryCount <= 3)
+					if(e.Message.IndexOf("not logged") >= 0 && ++connectTryCount <= Global.MAX_CONNECTION_TRY)
 					{
 						isConnectRequired = true;
 					}
@@ -1257,10 +1257,10 @@ namespace CSViewer
 		{
 			if(runOnWindowThread(new MethodInvoker(delegate { SetVideoMode(w,h); }),true))
 				return;
-			if(w > 1280)
-				w = 1280;
-			if(h > 1024)
-				h = 1024;
+			if(w > Global.MAX_WIDTH)
+				w = Global.MAX_WIDTH;
+			if(h > Global.MAX_HEIGHT)
+				h = Global.MAX_HEIGHT;
 			if(screenWidth != w || screenHeight != h)
 			{
 				if(screen != null)
