@@ -126,7 +126,7 @@ namespace CSViewer
             // 
             // btnViewUser
             // 
-            this.btnViewUser.Font = new System.Drawing.Font("Microsoft Sans Serif", (System.Single)7.2, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+            this.btnViewUser.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.2F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
             this.btnViewUser.Location = new System.Drawing.Point(53, 49);
             this.btnViewUser.Name = "btnViewUser";
             this.btnViewUser.Size = new System.Drawing.Size(70, 21);
@@ -136,7 +136,7 @@ namespace CSViewer
             // 
             // btnLock
             // 
-            this.btnLock.Font = new System.Drawing.Font("Microsoft Sans Serif", (System.Single)7.2, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+            this.btnLock.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.2F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
             this.btnLock.Location = new System.Drawing.Point(1, 49);
             this.btnLock.Name = "btnLock";
             this.btnLock.Size = new System.Drawing.Size(52, 21);

@@ -504,7 +504,6 @@ namespace CSViewer
         public void run() 
         {
             byte[] temp = new byte[256];
-            Byte[] fullRefreshMsg = Global.cmdFullRefresh(false);
             Byte[] fullRefreshWithMsg = Global.cmdFullRefresh(true);
             Rectangle r = new Rectangle(0,0,0,0);
 

@@ -200,12 +200,12 @@ public static byte[] cmdServerReset() {
 	int del  = VK_DEL;
 	byte[] cmd = new byte[] {
 	    CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x01), CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x01), CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x01), CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x00), CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x00), CS_KB_EVENT, 0x03, 0, 0,
-	    (byte)(0x00)
+	    0x01, CS_KB_EVENT, 0x03, 0, 0,
+	    0x01, CS_KB_EVENT, 0x03, 0, 0,
+	    0x01, CS_KB_EVENT, 0x03, 0, 0,
+	    0x00, CS_KB_EVENT, 0x03, 0, 0,
+	    0x00, CS_KB_EVENT, 0x03, 0, 0,
+	    0x00
 	};
 	cmd[2]  = (byte)((ctrl >> 8) & 0xff); cmd[3]  = (byte)((ctrl & 0xff));
 	cmd[7]  = (byte)((alt >> 8) & 0xff);  cmd[8]  = (byte)((alt & 0xff));
@@ -219,9 +219,9 @@ public static byte[] cmdServerReset() {
 public static byte[] cmdFullRefresh(bool fullScreen) {
 	byte[] cmd = new byte[] { CS_UPDATE, 0x01, 0 };
 	if (fullScreen) 
-	   cmd[2] = (byte)0x01;
+	   cmd[2] = 0x01;
 	else
-	   cmd[2] = (byte)0x00;
+	   cmd[2] = 0x00;
 	return cmd;
 }
 

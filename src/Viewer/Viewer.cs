@@ -877,7 +877,7 @@ namespace CSViewer
 				speedBar.Value = 1000;
 			else
 				speedBar.Value = sped;
-			float spd = (float)e.Count/(float)1000;
+			float spd = e.Count/1000f;
 			lblSpeed.Text = spd.ToString("#,##0.0;0.0;0.0") +" kb/s "+ freq +" f/s";
 		}
 		
@@ -1168,7 +1168,7 @@ namespace CSViewer
 		/// <param name="e"></param>
 		private void cmbPower_SelectedValueChanged(object sender, System.EventArgs e)
 		{
-			string title = (string)cmbPower.Text;
+			string title = cmbPower.Text;
 			if(title.StartsWith("-") ||
 				( 1 < NumberOfChannels && ChannelSelector.currentChannel == 0))
 				cmbPower.SelectedIndex = 0;
@@ -1370,7 +1370,7 @@ namespace CSViewer
 		/// </summary>
 		public void activate()
 		{
-			isActive = true; ;
+			isActive = true;
 		}
 		/// <summary>
 		/// Deactivate service.
@@ -1589,7 +1589,7 @@ namespace CSViewer
 					int i;
 					SpeedReadEventArgs e;
 					if(evi < 10)
-						eva[evi++] = (float)cnt;
+						eva[evi++] = cnt;
 					else
 					{
 						evi = 0;
