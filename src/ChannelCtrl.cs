@@ -171,11 +171,11 @@ namespace CSViewer
 			{
 				if(hosts[i]!=null)
 				{
-                    string strx = i.ToString()+": ";
-					cmbChannel.Items.Add(strx + hosts[i]);
+                    string prefix = i.ToString()+": ";
+					cmbChannel.Items.Add(prefix + hosts[i]);
                     if (outlets[i]==null || ""==outlets[i])
-                        m_outlets[i] = strx + "Anonym";
-                    else m_outlets[i] = strx + outlets[i];
+                        m_outlets[i] = prefix + "Anonym";
+                    else m_outlets[i] = prefix + outlets[i];
 				}
 			}
 			cmbChannel.SelectedIndex=0;

@@ -38,14 +38,14 @@ namespace CSViewer
 		private System.Windows.Forms.Label lbl_Color;
 		private System.Windows.Forms.Label lblMsg;
 		
-		private ColorAdjustHandler av;
+		private ColorAdjustHandler ColorAdjustedEvent;
 		
 		public event ColorAdjustHandler ColorAdjusted
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add {av += value;}
+			add {ColorAdjustedEvent += value;}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { av -= value;}
+			remove { ColorAdjustedEvent -= value;}
 		}
 		private System.ComponentModel.Container components = null;
 		
@@ -400,8 +400,8 @@ namespace CSViewer
 			lbl_R_Gain.Text = toDisplayFormat(val);
 			//fire event
 
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.R_GAIN,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.R_GAIN,val));
 		}
 
 		private void hSB_G_Gain_ValueChanged(object sender, System.EventArgs e)
@@ -409,8 +409,8 @@ namespace CSViewer
 			int val        = this.hSB_G_Gain.Value;
 			lbl_G_Gain.Text = toDisplayFormat(val);			
 			//fire event
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.G_GAIN,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.G_GAIN,val));
 		}
 
 		private void hSB_B_Gain_ValueChanged(object sender, System.EventArgs e)
@@ -418,40 +418,40 @@ namespace CSViewer
 			int val        = this.hSB_B_Gain.Value;
 			lbl_B_Gain.Text = toDisplayFormat(val);
 			//fire event
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.B_GAIN,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.B_GAIN,val));
 		}
 
 		private void hSB_R_Offset_ValueChanged(object sender, System.EventArgs e)
 		{			
 			int val        = this.hSB_R_Offset.Value;
 			lbl_R_Offset.Text = toDisplayFormat(val);
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.R_OFFSET,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.R_OFFSET,val));
 		}
 
 		private void hSB_G_Offset_ValueChanged(object sender, System.EventArgs e)
 		{			
 			int val        = this.hSB_G_Offset.Value;
 			lbl_G_Offset.Text = toDisplayFormat(val);
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.G_OFFSET,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.G_OFFSET,val));
 		}
 
 		private void hSB_B_Offset_ValueChanged(object sender, System.EventArgs e)
 		{
 			int val        = this.hSB_B_Offset.Value;
 			lbl_B_Offset.Text = toDisplayFormat(val);
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.B_OFFSET,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.B_OFFSET,val));
 		}
 
 		private void hSB_Color_ValueChanged(object sender, System.EventArgs e)
 		{
 			int val        = this.hSB_Color.Value;
 			lbl_Color.Text = toDisplayFormat(val);			
-			if (av != null)
-				av (this, new ColorAdjustEventArgs(Adjust.COLOR_OFFSET,val));
+			if (ColorAdjustedEvent != null)
+				ColorAdjustedEvent (this, new ColorAdjustEventArgs(Adjust.COLOR_OFFSET,val));
 		}
 		
 		private string toDisplayFormat(int v){ return v.ToString();}

@@ -147,13 +147,13 @@ namespace CSViewer
 		// ***** End Of FTP Debug
 		public Thread genBlock;
 		public bool genSwitch = false;
-		private float ev = 0;
-		private float evl = 0;
-		private float[] eva = new float[10];
-		private int evi = 0;
+		private float speedSum = 0;
+		private float averageSpeed = 0;
+		private float[] speedSamples = new float[10];
+		private int sampleIndex = 0;
 
 		float frameCount = 0;
-		int fc = 0;
+		int framesThisSecond = 0;
 		/// <summary>
 		/// Constructor.
 		/// </summary>
@@ -1556,7 +1556,7 @@ namespace CSViewer
 			if(genSwitch)
 			{
 				genBlock = new Thread(new ThreadStart(genB));
-				fc = 0;
+				framesThisSecond = 0;
 				genBlock.Start();
 				do{}while(!genBlock.IsAlive);
 			}
@@ -1583,33 +1583,33 @@ namespace CSViewer
 			while(genSwitch)
 			{
 				cnt += screen.GenScreenBlock();
-				fc++;
+				framesThisSecond++;
 				if(DateTime.Now - start >= new System.TimeSpan(0,0,1))
 				{
 					int i;
 					SpeedReadEventArgs e;
-					if(evi < 10)
-						eva[evi++] = cnt;
+					if(sampleIndex < 10)
+						speedSamples[sampleIndex++] = cnt;
 					else
 					{
-						evi = 0;
-						ev = 0;
+						sampleIndex = 0;
+						speedSum = 0;
 						for(i=0;i<10;i++)
-							ev += eva[i];
-						if(evl > 0)
-							evl = (evl + ev) / 11;
+							speedSum += speedSamples[i];
+						if(averageSpeed > 0)
+							averageSpeed = (averageSpeed + speedSum) / 11;
 						else
-							evl = ev / 10;
-						SetStatus("Everage speed - "+evl/1000+" kb/s. "+frameCount+" F/s");
+							averageSpeed = speedSum / 10;
+						SetStatus("Everage speed - "+averageSpeed/1000+" kb/s. "+frameCount+" F/s");
 					}
 					start = DateTime.Now;
 					if(frameCount > 0.0)
-						frameCount = (fc + frameCount)/2;
+						frameCount = (framesThisSecond + frameCount)/2;
 					else
-						frameCount = fc;
+						frameCount = framesThisSecond;
 					e = new SpeedReadEventArgs(cnt,frameCount);
 					conn_SpeedReading(null,e);
-					cnt = 0; fc = 0;
+					cnt = 0; framesThisSecond = 0;
 				}
 			}
 		}
