@@ -27,8 +27,7 @@ namespace CSViewer
         {
             Rectangle c = Rectangle.Intersect(r, new Rectangle(Point.Empty, m_image.Size));
             if (c.Width <= 0 || c.Height <= 0) return;
-            // a Monitor, not the ReaderWriterLock itself: Connection2.Dispose aborts the reading thread, and an
-            // aborted waiter leaves a ReaderWriterLock blocked for good (seen under Mono)
+            // the Monitor that Screen holds while it draws the picture
             lock (Connection2.rwLock)
             {
                 BitmapData bd = m_image.LockBits(c, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
