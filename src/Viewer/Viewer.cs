@@ -116,10 +116,6 @@ namespace CSViewer
 				new Key_Seq("Alt-Back",new int[]{18,8}),
 			};
 		public Key_Seq[] myKeySeq = null;
-		/// <summary>
-		/// Built-in custom key definitions.
-		/// </summary>
-		private const string builtInKeyDef = Global.DEFAULT_CUSTOM_KEYS;
 		public double screenScale = 1.0;
 		public bool showADCControls = false;
 		public int ADCChn = -1, ADCIx = -1;
@@ -178,7 +174,7 @@ namespace CSViewer
 			InitializeComponent();
 
 			populateKeySeq(cmbSendKeys, keySeq, "-Send Keys-");
-			setMyKeyConfig(builtInKeyDef);
+			setMyKeyConfig(Global.DEFAULT_CUSTOM_KEYS);
 			m_outlets = new string[Global.MAX_CHANNEL+1];
 			isActive = true;
 			
@@ -1446,7 +1442,7 @@ namespace CSViewer
 				ChannelSelector.ChannelLocked = false;
 				ChannelSelector.Update();
 			}
-			setMyKeyConfig(builtInKeyDef);
+			setMyKeyConfig(Global.DEFAULT_CUSTOM_KEYS);
 		}
 		#endregion ***** End of setup methods *****
 		#region ***** Private Rountines *****
